@@ -1,0 +1,7 @@
+namespace Abbyy.Connectors.Dms.Models
+{
+    public class Folder
+    {
+        public string Path { get; set; }
+    }
+}
