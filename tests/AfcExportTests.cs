@@ -48,6 +48,11 @@ namespace Tests
             }
         }
 
+        private string[] Lines()
+        {
+            return log.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+        }
+
         private static T[] Values<T>(DocumentCreationJob job, string dmsField)
         {
             return ((FieldValue<T>)job.Fields.Single(field => field.Name == dmsField)).Values.ToArray();
@@ -84,6 +89,19 @@ namespace Tests
             Assert.Equal(new[] { "urgent", "export" }, Values<string>(job, "Tags"));
             Assert.Equal(new[] { 1m, 2m }, Values<decimal>(job, "Lines"));
             Assert.Equal(new[] { "ACME" }, Values<string>(job, "Vendor"));
+        }
+
+        [Fact]
+        public void OneSourceFieldFeedsSeveralDmsFieldsAndAMissingOneWarns()
+        {
+            Map(@"Invoice\Number>Title", @"Invoice\Number>InvoiceNo", @"Invoice\Missing>Other");
+
+            var job = Export(Invoice(new Field("Number", EFT_StringField, "INV-1")));
+
+            Assert.Equal(new[] { "INV-1" }, Values<string>(job, "Title"));
+            Assert.Equal(new[] { "INV-1" }, Values<string>(job, "InvoiceNo"));
+            Assert.Equal(new[] { @"Warning: The document does not contain the mapped field: Invoice\Missing." },
+                Lines().Where(line => line.StartsWith("Warning")));
         }
     }
 }

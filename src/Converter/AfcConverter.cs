@@ -547,10 +547,11 @@ namespace Abbyy.Infrastructure.Converter
                 var found = false;
                 foreach (FieldValue metadataValue in afcFields)
                 {
-                    // Several values can carry the same source name, and each match is added under
-                    // the DMS name. A source field with no match only produces a warning.
+                    // Several values can carry the same source name, and each match is added as its
+                    // own copy under the DMS name. A source field with no match only produces a
+                    // warning.
                     if (metadataValue.Name != mappedField.AfcField) continue;
-                    var metadataClone = metadataValue;
+                    var metadataClone = metadataValue.Clone();
                     metadataClone.Name = mappedField.DmsField;
                     mappedMetadata.Add(metadataClone);
                     found = true;

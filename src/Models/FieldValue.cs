@@ -15,6 +15,11 @@ namespace Abbyy.Connectors.Dms.Models
         /// Appends the values of another value of the same type.
         /// </summary>
         public abstract void Add(FieldValue fieldValue);
+
+        /// <summary>
+        /// A copy with its own list of values.
+        /// </summary>
+        public abstract FieldValue Clone();
     }
 
     public abstract class FieldValue<T> : FieldValue
@@ -30,6 +35,13 @@ namespace Abbyy.Connectors.Dms.Models
         public override void Add(FieldValue fieldValue)
         {
             Values.AddRange(((FieldValue<T>)fieldValue).Values);
+        }
+
+        public override FieldValue Clone()
+        {
+            var clone = (FieldValue<T>)MemberwiseClone();
+            clone.Values = new List<T>(Values);
+            return clone;
         }
 
         public override string ToString()
