@@ -103,5 +103,13 @@ namespace Tests
             Assert.Equal(new[] { @"Warning: The document does not contain the mapped field: Invoice\Missing." },
                 Lines().Where(line => line.StartsWith("Warning")));
         }
+
+        [Fact]
+        public void PairsWithABlankNameAreSkipped()
+        {
+            Map(@"Invoice\Number> ", @" >Title");
+
+            Assert.Empty(Export(Invoice(new Field("Number", EFT_StringField, "INV-1"))).Fields);
+        }
     }
 }

@@ -540,9 +540,8 @@ namespace Abbyy.Infrastructure.Converter
 
             foreach (IFieldPair mappedField in ConnectorSettings.MappedFields.FieldPairs)
             {
-                // A pair is skipped only when both names are blank. A pair with just one name set
-                // is still processed.
-                if(string.IsNullOrWhiteSpace(mappedField.AfcField) && string.IsNullOrWhiteSpace(mappedField.DmsField)) continue;
+                // A pair is skipped when either name is blank.
+                if(string.IsNullOrWhiteSpace(mappedField.AfcField) || string.IsNullOrWhiteSpace(mappedField.DmsField)) continue;
 
                 var found = false;
                 foreach (FieldValue metadataValue in afcFields)
