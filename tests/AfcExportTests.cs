@@ -111,5 +111,22 @@ namespace Tests
 
             Assert.Empty(Export(Invoice(new Field("Number", EFT_StringField, "INV-1"))).Fields);
         }
+
+        [Theory]
+        [InlineData("PDF", "application/pdf", ".pdf")]
+        [InlineData("jpg2000", "image/jp2", ".jp2")]
+        [InlineData("xyz", "application/octet-stream", "")]
+        public void FormatGivesMimeTypeAndExtension(string format, string mimeType, string extension)
+        {
+            Settings.DmsDocumentDestination.FileName = "A";
+            Settings.SaveDocumentImages = true;
+            Settings.ExportImageSavingOptions.Format = format;
+            Settings.ExportImageSavingOptions.AddProperFileExt = true;
+
+            var job = Export(Invoice().WithPage(new byte[] { 1 }));
+
+            Assert.Equal("A" + extension, job.Name);
+            Assert.Equal(mimeType, job.Content.Single().MimeType);
+        }
     }
 }

@@ -279,10 +279,10 @@ namespace Abbyy.Infrastructure.Converter
 
             foreach (var extension in mimeMapping)
             {
-                // Unlike getMimeType, this substring test is case-sensitive. As there, "jpg2000"
-                // is listed ahead of "jpg" so that it gets ".jp2". No match yields an empty
+                // As in getMimeType, this substring test is case-insensitive, and "jpg2000" is
+                // listed ahead of "jpg" so that it gets ".jp2". No match yields an empty
                 // extension.
-                if (options.Format.Contains(extension.Key))
+                if (options.Format.IndexOf(extension.Key, StringComparison.OrdinalIgnoreCase) != -1)
                 {
                     return extension.Value;
                 }
