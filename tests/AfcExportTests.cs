@@ -128,5 +128,20 @@ namespace Tests
             Assert.Equal("A" + extension, job.Name);
             Assert.Equal(mimeType, job.Content.Single().MimeType);
         }
+
+        [Fact]
+        public void SavingPagesLeavesTheCallersOptionsAsTheyWere()
+        {
+            Settings.DmsDocumentDestination.FileName = @"{Invoice\Number}";
+            Settings.SaveDocumentImages = true;
+            var options = FCTools.NewImageSavingOptions();
+            options.Format = "png";
+            options.AddProperFileExt = true;
+
+            var first = Export(Invoice(new Field("Number", EFT_StringField, "A-1")).WithPage(new byte[] { 1 }), options);
+            var second = Export(Invoice(new Field("Number", EFT_StringField, "B-2")).WithPage(new byte[] { 2 }), options);
+
+            Assert.Equal(new[] { "A-1.png", "B-2.png" }, new[] { first.Name, second.Name });
+        }
     }
 }

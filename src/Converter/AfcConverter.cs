@@ -592,11 +592,12 @@ namespace Abbyy.Infrastructure.Converter
             byte[] content = new byte[0];
             string tempFile = Path.GetTempPath() + Path.GetRandomFileName();
             tempFile = Path.ChangeExtension(tempFile, getExtension(options));
+            var addProperFileExt = options.AddProperFileExt;
 
             try
             {
-                // The temp path already has the extension, so it is switched off here. This
-                // changes the options object passed in for every later page and caller.
+                // The temp path already has the extension, so it is switched off while the page
+                // is saved and given back afterwards.
                 options.AddProperFileExt = false;
                 Log.WriteInformation($"Save {page.SectionName} page as {options.Format} with {tempFile} file name.");
                 page.SaveAs(tempFile, options);
@@ -604,6 +605,7 @@ namespace Abbyy.Infrastructure.Converter
             }
             finally
             {
+                options.AddProperFileExt = addProperFileExt;
                 File.Delete(tempFile);
             }
 
