@@ -325,7 +325,7 @@ namespace ABBYY.FlexiCapture
         public Fields Sections { get; } = new Fields();
         public string DefinitionName { get; }
         public DocumentDefinition DocumentDefinition { get; }
-        public Batch Batch { get; set; } = new Batch();
+        public Batch Batch { get; } = new Batch();
         public Pages Pages { get; } = new Pages();
         public Documents ChildDocuments { get; } = new Documents();
 
