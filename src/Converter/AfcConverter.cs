@@ -125,18 +125,18 @@ namespace Abbyy.Infrastructure.Converter
             Log.WriteInformation($"Get content from '{document.DefinitionName}'.");
             // Document sets recurse into their children. Only leaf documents produce images.
             if (!document.IsDocumentSet()) return GetFileContent(document, options, canBeSaveAsMultiPageFile);
-            var childDocs = document.GetChildDocuments()
+            var childContents = document.GetChildDocuments()
                 .SelectMany(doc => GetDocumentContent(doc, options, canBeSaveAsMultiPageFile)).ToList();
             // Child parts are merged into one PDF only when every part is PDF. Otherwise the
             // per-child list is returned as it is.
-            if (!childDocs.All(content => content.MimeType.Contains("pdf"))) return childDocs;
-            Log.WriteInformation($"Build pdf content from {childDocs.Count()} child documents.");
+            if (!childContents.All(content => content.MimeType.Contains("pdf"))) return childContents;
+            Log.WriteInformation($"Build pdf content from {childContents.Count()} child documents.");
             return new List<FileContent>
             {
                 new FileContent
                 {
-                    Data = PdfHelper.BuildPdfs(childDocs.Select(content => content.Data)),
-                    MimeType = childDocs.First().MimeType
+                    Data = PdfHelper.BuildPdfs(childContents.Select(content => content.Data)),
+                    MimeType = childContents.First().MimeType
                 }
             };
         }
@@ -185,15 +185,15 @@ namespace Abbyy.Infrastructure.Converter
             mimeMapping.Add("pcx", "image/x-pcx");
             var mime = "application/octet-stream";
 
-            foreach (var extension in mimeMapping)
+            foreach (var mapping in mimeMapping)
             {
-                var format = extension.Key;
+                var format = mapping.Key;
                 // The match is a case-insensitive substring test and the first hit wins, so
                 // "jpg2000" is listed before "jpg" to map a JPEG 2000 format to image/jp2 rather
                 // than image/jpeg. A format that matches no key falls back to
                 // application/octet-stream.
                 if (options.Format.IndexOf(format, StringComparison.OrdinalIgnoreCase) == -1) continue;
-                mime = extension.Value;
+                mime = mapping.Value;
                 break;
             }
 
@@ -267,17 +267,17 @@ namespace Abbyy.Infrastructure.Converter
 
         private string getExtension(IExportImageSavingOptions options)
         {
-            var mimeMapping = new Dictionary<string, string>();
-            mimeMapping.Add("tif", ".tif");
-            mimeMapping.Add("jpeg", ".jpeg");
-            mimeMapping.Add("jpg2000", ".jp2");
-            mimeMapping.Add("jpg", ".jpeg");
-            mimeMapping.Add("bmp", ".bmp");
-            mimeMapping.Add("pcx", ".pcx");
-            mimeMapping.Add("png", ".png");
-            mimeMapping.Add("pdf", ".pdf");
+            var extensionMapping = new Dictionary<string, string>();
+            extensionMapping.Add("tif", ".tif");
+            extensionMapping.Add("jpeg", ".jpeg");
+            extensionMapping.Add("jpg2000", ".jp2");
+            extensionMapping.Add("jpg", ".jpeg");
+            extensionMapping.Add("bmp", ".bmp");
+            extensionMapping.Add("pcx", ".pcx");
+            extensionMapping.Add("png", ".png");
+            extensionMapping.Add("pdf", ".pdf");
 
-            foreach (var extension in mimeMapping)
+            foreach (var extension in extensionMapping)
             {
                 // As in getMimeType, this substring test is case-insensitive, and "jpg2000" is
                 // listed ahead of "jpg" so that it gets ".jp2". No match yields an empty
@@ -369,21 +369,21 @@ namespace Abbyy.Infrastructure.Converter
                     DateTimeFieldValue GetDateTimeField()
                     {
                         DateTime? connectorValue = null;
-                        var sgValue = getSafeValue(field);
-                        if (sgValue != null)
+                        var safeValue = getSafeValue(field);
+                        if (safeValue != null)
                         {
                             // Any non-null value other than DateTime stops the whole conversion
                             // rather than being skipped.
-                            if (!(sgValue is DateTime))
+                            if (!(safeValue is DateTime))
                             {
                                 throw new InvalidOperationException(
-                                    $"Unexpected object type for value type 'EFT_DateTimeField'. Expected 'DateTime', got '{sgValue.GetType().FullName}'.");
+                                    $"Unexpected object type for value type 'EFT_DateTimeField'. Expected 'DateTime', got '{safeValue.GetType().FullName}'.");
                             }
 
                             Log.WriteInformation(
                                 $"Current timezone - {TimeZoneInfo.Local.DisplayName} ({TimeZoneInfo.Local.StandardName})");
 
-                            var fieldValue = (DateTime) sgValue;
+                            var fieldValue = (DateTime) safeValue;
                             var now = DateTime.Now;
                             var timeCor = TimeSpan.Zero;
 
