@@ -146,7 +146,7 @@ namespace Abbyy.Infrastructure.Converter
         {
             // Formats that cannot hold several pages are saved one file per page.
             if (!canBeSaveAsMultiPageFile) return GetPagesContent(document.Pages, options);
-            ICollection<FileContent> content = new List<FileContent>
+            return new List<FileContent>
             {
                 new FileContent
                 {
@@ -154,7 +154,6 @@ namespace Abbyy.Infrastructure.Converter
                     MimeType = getMimeType(options)
                 }
             };
-            return content;
         }
 
         private ICollection<FileContent> GetPagesContent(IPages pages, IExportImageSavingOptions options)
@@ -398,9 +397,8 @@ namespace Abbyy.Infrastructure.Converter
                                 // Takes the first rule whose year range covers the given year,
                                 // compared by year only. No covering rule leaves the correction at
                                 // zero and logs a warning.
-                                var rule = TimeZoneInfo.Local.GetAdjustmentRules().FirstOrDefault(dp =>
+                                return TimeZoneInfo.Local.GetAdjustmentRules().FirstOrDefault(dp =>
                                     year >= dp.DateStart.Year && year <= dp.DateEnd.Year);
-                                return rule;
                             }
 
                             // The value and the current moment can fall on different sides of a
